@@ -1,6 +1,5 @@
 using Prism.Ioc;
 using Prism.Modularity;
-using Prism.Regions;
 
 using Sage.PL.App.Interfaces;
 using Sage.PL.Common.Controls;

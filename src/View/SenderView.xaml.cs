@@ -1,17 +1,12 @@
-using DevExpress.Data.Filtering;
-using DevExpress.Mvvm.Native;
-using DevExpress.Xpf.Core.Serialization;
 using DevExpress.Xpf.Grid;
 using Sage.PL.App.Interfaces.Commands;
 using Sage.PL.Common.Controls;
 using Sage.PL.Common.Controls.Commands;
 using Sage.PL.Common.Interfaces;
 using Sage.PL.Common.Interfaces.Entities;
-using Sage.PL.Common.Interfaces.Extensions;
 using Sage.PL.FK.Api.PaymentNotificationSender.Interfaces;
 using Sage.PL.FK.Api.PaymentNotificationSender.Model;
 using Sage.PL.FK.Api.PaymentNotificationSender.ViewModel;
-using Sage.PL.FK.Api.ViewLayer.Interfaces.Entities;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
