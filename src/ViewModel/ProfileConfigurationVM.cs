@@ -273,11 +273,12 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.ViewModel
                     bool isNewProfile = EditedProfile.Id == 0;
                     if (paymentNotificationService.UpdateProfile(EditedProfile, CurrentProfile))
                     {
-                        // Profiles refer to their predecessor by name, so any that point at
-                        // CurrentProfile's name are repointed to the saved name and stored.
+                        // Profiles refer to their predecessor by name, so after an edit any that
+                        // point at CurrentProfile's name are repointed to the saved name and stored.
+                        // A new profile renames nothing.
                         foreach (var p in Profiles)
                         {
-                            if (!string.IsNullOrEmpty(p.Dependant) && p.Dependant == CurrentProfile.Name)
+                            if (!isNewProfile && !string.IsNullOrEmpty(p.Dependant) && p.Dependant == CurrentProfile.Name)
                             {
                                 p.Dependant = EditedProfile.Name;
                                 paymentNotificationService.UpdateProfile(p, null);
