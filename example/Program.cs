@@ -6,6 +6,7 @@ using Sage.PL.Common.Interfaces;
 using Sage.PL.Common.SQL.DAL;
 using Sage.PL.FK.Api.Interfaces;
 using Sage.PL.FK.Api.PaymentNotificationSender;
+using Sage.PL.FK.Api.ViewLayer.Interfaces.Services;
 using Sage.PL.Navigation.Interfaces;
 using Sage.PL.OnlineLicencing.Interfaces;
 using Sage.PL.Tools;
@@ -73,6 +74,10 @@ namespace PaymentNotificationSender.Example
             container.RegisterInstance(new Sage.PL.FK.Api.DAL.ITG.ITGInitializer());
             container.RegisterInstance(new Sage.PL.FK.Api.DAL.Sage50.ITG.ITGInitializer());
             container.RegisterInstance<IDateProvider>(new DateProvider { CurrentYearId = DateTime.Today.Year });
+            // What the module's views take when the shell opens them.
+            container.RegisterInstance<IServiceFactory>(new ServiceFactory(container));
+            container.RegisterInstance<ICommonLayoutSettingsService>(new CommonLayoutSettingsService());
+            container.RegisterInstance<IFkNavigator>(new FkNavigator());
             return container;
         }
     }
