@@ -42,7 +42,7 @@ namespace PaymentNotificationSender.Tests
         }
 
         [Fact]
-        public void A_message_goes_by_smtp_to_the_contractor_with_the_profiles_copies_and_the_invoice()
+        public async Task A_message_goes_by_smtp_to_the_contractor_with_the_profiles_copies_and_the_invoice()
         {
             var smtp = new SmtpListener();
             CommonDataService.MailSettingsConfigEntryScope = "test";
@@ -57,7 +57,7 @@ namespace PaymentNotificationSender.Tests
 
             Assert.True(host.Service.CheckSMTPEmailConfiguration());
             Assert.True(host.Service.SendMessage(notification));
-            smtp.Session.Wait(TimeSpan.FromSeconds(10));
+            Assert.Same(smtp.Session, await Task.WhenAny(smtp.Session, Task.Delay(10000)));
 
             Assert.Equal(new[] { "jan.nowak@example.com", "cc1@example.com", "cc2@example.com", "bcc@example.com" }, smtp.Recipients);
             Assert.Contains("Subject: Wezwanie FV 1", smtp.Data);
