@@ -29,7 +29,7 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.View
 
         private void MainCtrl_Loaded(object sender, RoutedEventArgs e)
         {
-            VM.LoadProfilesAsync();
+            _ = VM.LoadProfilesAsync();
         }
 
         private void NewProfileBtn_Click(object sender, RoutedEventArgs e)

@@ -72,14 +72,12 @@ namespace Sage.PL.App.Interfaces
     public class ShellNavigator : IShellNavigator2
     {
         public List<Func<object>> Views { get; } = new List<Func<object>>();
-        public List<OpenViewParams> OpenedWith { get; } = new List<OpenViewParams>();
 
         public void ShowView(Func<object> createView) => Views.Add(createView);
 
         public Task ShowViewAsync(Func<object> createView, OpenViewParams openViewParams)
         {
             Views.Add(createView);
-            OpenedWith.Add(openViewParams);
             return Task.CompletedTask;
         }
     }
