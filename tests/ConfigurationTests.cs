@@ -6,6 +6,7 @@ using Sage.PL.FK.Api.PaymentNotificationSender.Model;
 using Sage.PL.FK.Api.PaymentNotificationSender.Services;
 using Sage.PL.FK.Api.PaymentNotificationSender.ViewModel;
 using Sage.PL.FK.Api.ViewLayer.Interfaces.Services;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
@@ -153,6 +154,20 @@ namespace PaymentNotificationSender.Tests
             Assert.Equal(new[] { "Ostateczne wezwanie" }, service.Deleted.Select(x => x.Name));
             Assert.Equal(new[] { "Pierwsze wezwanie" }, vm.Profiles.Select(x => x.Name));
             Assert.Contains(messages.Shown, x => x.Type == MessageType.Warning && x.Text.StartsWith("Profil Pierwsze wezwanie nie może być usunięty."));
+        }
+
+        [Fact]
+        public async Task A_template_is_read_from_a_file_and_written_back_to_one()
+        {
+            var vm = await ProfilesTab();
+            var file = Path.GetTempFileName();
+            new Host().Service.UpdateTemplateToFile(file, "<title>Wezwanie</title>ąę");
+
+            vm.ChangeTemplate(file + ".brak");
+            Assert.Equal("<title>1</title>", vm.EditedProfile.TemplateHtml);
+            vm.ChangeTemplate(file);
+            Assert.Equal("<title>Wezwanie</title>ąę", vm.EditedProfile.TemplateHtml);
+            File.Delete(file);
         }
     }
 }
