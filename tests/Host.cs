@@ -1,6 +1,10 @@
+using Sage.PL.App.Interfaces;
+using Sage.PL.Common.Interfaces;
 using Sage.PL.FK.Api.Interfaces;
 using Sage.PL.FK.Api.PaymentNotificationSender.Model;
 using Sage.PL.FK.Api.PaymentNotificationSender.Services;
+using Sage.PL.FK.Api.PaymentNotificationSender.ViewModel;
+using Sage.PL.FK.Api.ViewLayer.Interfaces.Services;
 using Sage.PL.Users.Interfaces;
 using Sage.PL.Users.Interfaces.DTO;
 using Sage.PL.Users.Interfaces.Services;
@@ -34,6 +38,10 @@ namespace PaymentNotificationSender.Tests
         {
             Service = new PaymentNotificationService(Login, Permissions, EvidenceNumbers, Interest);
         }
+
+        /// <summary>The sending list's view model over a service double; views are never resolved.</summary>
+        public static SenderVM Sender(FakeService service, ConsoleMessages messages = null, FkNavigator navigator = null)
+            => new SenderVM(null, new ShellNavigator(), messages ?? new ConsoleMessages(), new CommonLayoutSettingsService(), new LoginService(), navigator ?? new FkNavigator(), service);
 
         public static Company Company(string apartmentNo) => new Company
         {

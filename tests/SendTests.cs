@@ -99,17 +99,12 @@ namespace PaymentNotificationSender.Tests
                             && x.Text == $"Wysłano Pierwsze wezwanie na adres jan.nowak@example.com na kwotę {1234.5m:n2}");
         }
 
-        static (SenderVM, ConsoleMessages) Sender(FakeService service)
-        {
-            var messages = new ConsoleMessages();
-            return (new SenderVM(null, new ShellNavigator(), messages, new CommonLayoutSettingsService(), new LoginService(), new FkNavigator(), service), messages);
-        }
-
         [Fact]
         public async Task With_an_invalid_smtp_configuration_nothing_is_sent()
         {
             var service = new FakeService { SmtpValid = false };
-            var (vm, messages) = Sender(service);
+            var messages = new ConsoleMessages();
+            var vm = Host.Sender(service, messages);
 
             await vm.SendNotificationsAsync();
 
@@ -126,7 +121,7 @@ namespace PaymentNotificationSender.Tests
             service.ToSend.Add(new Notification { Definition = profile, Email = "a@example.com", DocumentOwnNumber = "FV 1" });
             service.ToSend.Add(new Notification { Definition = profile, Email = "b@example.com", DocumentOwnNumber = "FV 2" });
             service.Send = x => x.DocumentOwnNumber == "FV 1" ? true : throw new InvalidOperationException("Serwer odrzucił adres");
-            var (vm, _) = Sender(service);
+            var vm = Host.Sender(service);
             await vm.LoadNotificationRecordsAsync();
             foreach (var row in vm.Notifications.ToList())
                 vm.NotificationsToSend.Add(row);

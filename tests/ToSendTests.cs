@@ -129,9 +129,6 @@ namespace PaymentNotificationSender.Tests
             Assert.Equal(offered, notifications.Any());
         }
 
-        static SenderVM Sender(FakeService service, FkNavigator navigator = null, ConsoleMessages messages = null)
-            => new SenderVM(null, new ShellNavigator(), messages ?? new ConsoleMessages(), new CommonLayoutSettingsService(), new LoginService(), navigator ?? new FkNavigator(), service);
-
         [Fact]
         public async Task Rows_without_email_or_invoice_pdf_are_flagged_and_not_preselected()
         {
@@ -142,7 +139,7 @@ namespace PaymentNotificationSender.Tests
             service.ToSend.Add(new Notification { Definition = profile, Email = "a@example.com", InvoiceName = "FV.pdf" });
             service.ToSend.Add(new Notification { Definition = profile, Email = "", InvoiceName = "FV.pdf" });
             service.ToSend.Add(new Notification { Definition = profile, Email = "", InvoiceName = "" });
-            var vm = Sender(service);
+            var vm = Host.Sender(service);
 
             await vm.LoadNotificationRecordsAsync();
 
@@ -160,9 +157,9 @@ namespace PaymentNotificationSender.Tests
             var service = new FakeService();
             var row = new Notification { YearId = 2026, DocumentSource = 1, DocumentId = 300, PosNumber = 3 };
 
-            Sender(service, navigator).ShowDocumentCommand.Execute(row);
+            Host.Sender(service, navigator: navigator).ShowDocumentCommand.Execute(row);
             new HistoryVM(null, new ShellNavigator(), new ConsoleMessages(), new CommonLayoutSettingsService(), new LoginService(), navigator, service).ShowDocumentCommand.Execute(row);
-            Sender(service, navigator).ShowDocumentCommand.Execute(null);
+            Host.Sender(service, navigator: navigator).ShowDocumentCommand.Execute(null);
 
             Assert.Equal(new[] { (2026, 1, 300, 3), (2026, 1, 300, 3) }, navigator.Opened);
         }
