@@ -1,6 +1,6 @@
 // Stand-in for the DevExpress WPF grid (DevExpress.Xpf.Grid), editors (DevExpress.Xpf.Editors) and
 // error types, built on WPF's own controls with the members that the module's XAML and code-behind
-// use. WPF does not run here: these only let the views compile.
+// use. WPF does not run here: these only let the views compile. The Excel export hands on to ClosedXML.
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
@@ -9,6 +9,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
+using ClosedXML.Excel;
 
 [assembly: XmlnsDefinition("http://schemas.devexpress.com/winfx/2008/xaml/grid", "DevExpress.Xpf.Grid")]
 [assembly: XmlnsDefinition("http://schemas.devexpress.com/winfx/2008/xaml/editors", "DevExpress.Xpf.Editors")]
@@ -17,7 +18,6 @@ namespace DevExpress.XtraEditors.DXErrorProvider
 {
     public enum ErrorType
     {
-        None,
         Critical
     }
 }
@@ -48,7 +48,6 @@ namespace DevExpress.Xpf.Grid
 
     public enum MultiSelectMode
     {
-        None,
         Row
     }
 
@@ -59,7 +58,8 @@ namespace DevExpress.Xpf.Grid
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
         public static readonly DependencyProperty SelectedItemsProperty = DependencyProperty.Register(nameof(SelectedItems), typeof(IList), typeof(GridControl));
         public static readonly DependencyProperty SelectionModeProperty = DependencyProperty.Register(nameof(SelectionMode), typeof(MultiSelectMode), typeof(GridControl));
-        public static readonly DependencyProperty ViewProperty = DependencyProperty.Register(nameof(View), typeof(TableView), typeof(GridControl));
+        public static readonly DependencyProperty ViewProperty = DependencyProperty.Register(nameof(View), typeof(TableView), typeof(GridControl),
+            new FrameworkPropertyMetadata(null, (grid, e) => { if (e.NewValue is TableView view) view.Grid = (GridControl)grid; }));
 
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public object CurrentItem { get => GetValue(CurrentItemProperty); set => SetValue(CurrentItemProperty, value); }
@@ -117,9 +117,35 @@ namespace DevExpress.Xpf.Grid
         {
         }
 
+        /// <summary>The grid whose view this is, set when the view is set as the grid's View.</summary>
+        internal GridControl Grid { get; set; }
+
+        /// <summary>Writes one sheet: the columns' headers, then one row for each item of the grid.</summary>
         public void ExportToXlsx(Stream stream)
         {
-            throw new NotSupportedException("The grid stand-in has no Excel export.");
+            using (var workbook = new XLWorkbook())
+            {
+                var sheet = workbook.AddWorksheet("Arkusz1");
+                var columns = Grid.Columns;
+                for (int c = 0; c < columns.Count; c++)
+                    sheet.Cell(1, c + 1).Value = (columns[c].Header ?? columns[c].FieldName)?.ToString();
+                int row = 2;
+                foreach (var item in Grid.ItemsSource ?? new object[0])
+                {
+                    for (int c = 0; c < columns.Count; c++)
+                        sheet.Cell(row, c + 1).Value = XLCellValue.FromObject(ValueAt(item, columns[c].FieldName));
+                    row++;
+                }
+                workbook.SaveAs(stream);
+            }
+        }
+
+        /// <summary>The item's value at a dotted property path such as "Notification.ContractorName".</summary>
+        private static object ValueAt(object item, string path)
+        {
+            foreach (var name in path.Split('.'))
+                item = item?.GetType().GetProperty(name)?.GetValue(item);
+            return item;
         }
     }
 
