@@ -76,7 +76,7 @@ namespace PaymentNotificationSender.Example
             container.RegisterInstance<IDateProvider>(new DateProvider { CurrentYearId = DateTime.Today.Year });
             // What the module's views take when the shell opens them.
             container.RegisterInstance<IServiceFactory>(new ServiceFactory(container));
-            container.RegisterInstance<ICommonLayoutSettingsService>(new CommonLayoutSettingsService());
+            container.RegisterInstance<ICommonLayoutSettingsService>(new CommonLayoutSettingsService(container.Resolve<ILoginService>()));
             container.RegisterInstance<IFkNavigator>(new FkNavigator());
             return container;
         }

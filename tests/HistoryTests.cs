@@ -21,7 +21,7 @@ namespace PaymentNotificationSender.Tests
         {
             service.Config.NotificationProfiles.Add(new NotificationProfile { Name = "Powiadomienie" });
             service.Config.NotificationProfiles.Add(new NotificationProfile { Name = "Pierwsze wezwanie", IsActive = false });
-            return new HistoryVM(null, new ShellNavigator(), messages, new CommonLayoutSettingsService(), new LoginService(), new FkNavigator(), service);
+            return new HistoryVM(null, new ShellNavigator(), messages, new CommonLayoutSettingsService(null), new LoginService(), new FkNavigator(), service);
         }
 
         [Fact]

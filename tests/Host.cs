@@ -41,7 +41,7 @@ namespace PaymentNotificationSender.Tests
 
         /// <summary>The sending list's view model over a service double; views are never resolved.</summary>
         public static SenderVM Sender(FakeService service, ConsoleMessages messages = null, FkNavigator navigator = null)
-            => new SenderVM(null, new ShellNavigator(), messages ?? new ConsoleMessages(), new CommonLayoutSettingsService(), new LoginService(), navigator ?? new FkNavigator(), service);
+            => new SenderVM(null, new ShellNavigator(), messages ?? new ConsoleMessages(), new CommonLayoutSettingsService(null), new LoginService(), navigator ?? new FkNavigator(), service);
 
         public static Company Company(string apartmentNo) => new Company
         {

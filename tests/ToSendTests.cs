@@ -158,7 +158,7 @@ namespace PaymentNotificationSender.Tests
             var row = new Notification { YearId = 2026, DocumentSource = 1, DocumentId = 300, PosNumber = 3 };
 
             Host.Sender(service, navigator: navigator).ShowDocumentCommand.Execute(row);
-            new HistoryVM(null, new ShellNavigator(), new ConsoleMessages(), new CommonLayoutSettingsService(), new LoginService(), navigator, service).ShowDocumentCommand.Execute(row);
+            new HistoryVM(null, new ShellNavigator(), new ConsoleMessages(), new CommonLayoutSettingsService(null), new LoginService(), navigator, service).ShowDocumentCommand.Execute(row);
             Host.Sender(service, navigator: navigator).ShowDocumentCommand.Execute(null);
 
             Assert.Equal(new[] { (2026, 1, 300, 3), (2026, 1, 300, 3) }, navigator.Opened);

@@ -9,10 +9,10 @@ using Unity;
 namespace Sage.PL.Common.Interfaces
 {
     using Sage.PL.Common.Interfaces.Entities;
+    using Sage.PL.Users.Interfaces.Services;
 
     public enum MessageResult
     {
-        None,
         OK,
         Yes,
         No
@@ -20,8 +20,7 @@ namespace Sage.PL.Common.Interfaces
 
     public enum PossibleResults
     {
-        OK,
-        YesNo
+        OK
     }
 
     public enum MessageType
@@ -59,7 +58,7 @@ namespace Sage.PL.Common.Interfaces
 
         public MessageResult ShowMessage(string message, string caption = "", PossibleResults possibleResults = PossibleResults.OK,
                                          MessageType messageType = MessageType.Information, MessageResult defaultResult = MessageResult.OK)
-            => Show(messageType, message, possibleResults == PossibleResults.OK ? MessageResult.OK : Answer);
+            => Show(messageType, message, MessageResult.OK);
 
         public void ShowError(string message, object owner = null) => Show(MessageType.Error, message, MessageResult.OK);
 
@@ -92,18 +91,27 @@ namespace Sage.PL.Common.Interfaces
         void SaveLayoutSetting(CommonUserSetting setting);
     }
 
-    /// <summary>Keeps the saved settings in memory; a new one replaces the one of the same user and key.</summary>
+    /// <summary>
+    /// Keeps the saved settings in memory; a new one replaces the one of the same user and key.
+    /// A read gives the setting of the user logged on through the host's login service.
+    /// </summary>
     public class CommonLayoutSettingsService : ICommonLayoutSettingsService
     {
-        public List<CommonUserSetting> Settings { get; } = new List<CommonUserSetting>();
+        readonly ILoginService loginService;
+        readonly List<CommonUserSetting> settings = new List<CommonUserSetting>();
+
+        public CommonLayoutSettingsService(ILoginService loginService)
+        {
+            this.loginService = loginService;
+        }
 
         public CommonUserSetting ReadLayoutSetting(string app, string settingKey, bool lastUsed)
-            => Settings.LastOrDefault(x => x.App == app && x.SettingKey == settingKey && x.LastUsed == lastUsed);
+            => settings.LastOrDefault(x => x.App == app && x.SettingKey == settingKey && x.LastUsed == lastUsed && x.UserId == loginService.CurrentUser?.Id);
 
         public void SaveLayoutSetting(CommonUserSetting setting)
         {
-            Settings.RemoveAll(x => x.App == setting.App && x.SettingKey == setting.SettingKey && x.UserId == setting.UserId);
-            Settings.Add(setting);
+            settings.RemoveAll(x => x.App == setting.App && x.SettingKey == setting.SettingKey && x.UserId == setting.UserId);
+            settings.Add(setting);
         }
     }
 }
