@@ -34,12 +34,12 @@ namespace PaymentNotificationSender.Tests
             {
                 var book = new MXDokSage50.BtDatabase();
                 for (int i = 0; i < accounts.Length; i++)
-                    book.Accounts[accounts[i]] = (10 + i, new[] { 2, 1, 0 });
+                    book.Accounts[(dates.CurrentYearId, accounts[i])] = (10 + i, new[] { 2, 1, 0 });
                 return new S50AccountValidatorService(new Sage.PL.FK.Api.DAL.Sage50.ITG.ITGInitializer { ITG = book }, dates);
             }
             var forte = new Sage.PL.FK.Api.DAL.ITG.ITGInitializer();
             for (int i = 0; i < accounts.Length; i++)
-                forte.ITG.Accounts[accounts[i]] = (10 + i, new[] { 2, 1, 0 });
+                forte.ITG.Accounts[(dates.CurrentYearId, accounts[i])] = (10 + i, new[] { 2, 1, 0 });
             return new FKFAccountValidatorService(forte, dates);
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for the host program's COM account books (MXDokFKForte for the Forte line, MXDokSage50
-// for Sage 50): an in-memory chart of accounts that the caller fills, each account with its id
-// and the dictionary of each analytic slot. The year set on FirmaInfo is kept.
+// for Sage 50): an in-memory chart of accounts for each year, which the caller fills, each account
+// with its id and the dictionary of each analytic slot. Accounts are looked up in the chart of the
+// year set on FirmaInfo.
 using System.Collections.Generic;
 
 namespace MXDokFKForte
@@ -15,7 +16,7 @@ namespace MXDokFKForte
     public class BtDatabase
     {
         public FirmaInfo FirmaInfo { get; } = new FirmaInfo();
-        public Dictionary<string, (int IdPK, int[] Slowniki)> Accounts { get; } = new Dictionary<string, (int, int[])>();
+        public Dictionary<(int Rok, string Konto), (int IdPK, int[] Slowniki)> Accounts { get; } = new Dictionary<(int, string), (int, int[])>();
     }
 
     public class InfoKonta
@@ -25,9 +26,9 @@ namespace MXDokFKForte
 
         public void Open(BtDatabase database) => this.database = database;
 
-        /// <summary>Reads the account; an unknown one gives id 0 and no slots.</summary>
+        /// <summary>Reads the account in the year's chart; an unknown one gives id 0 and no slots.</summary>
         public void Info(string konto)
-            => account = database.Accounts.TryGetValue(konto, out var found) ? found : (0, new int[0]);
+            => account = database.Accounts.TryGetValue((database.FirmaInfo.Rok, konto), out var found) ? found : (0, new int[0]);
 
         public int IdPK() => account.IdPK;
 
@@ -65,7 +66,7 @@ namespace MXDokSage50
     public class BtDatabase : IBtDatabase
     {
         public object FirmaInfo { get; } = new FirmaInfo();
-        public Dictionary<string, (int IdPK, int[] Slowniki)> Accounts { get; } = new Dictionary<string, (int, int[])>();
+        public Dictionary<(int Rok, string Konto), (int IdPK, int[] Slowniki)> Accounts { get; } = new Dictionary<(int, string), (int, int[])>();
     }
 
     public class InfoKonta : IInfoKonta
@@ -75,9 +76,9 @@ namespace MXDokSage50
 
         public void Open(object database) => this.database = (BtDatabase)database;
 
-        /// <summary>Reads the account; an unknown one gives id 0 and no slots.</summary>
+        /// <summary>Reads the account in the year's chart; an unknown one gives id 0 and no slots.</summary>
         public void Info(string konto)
-            => account = database.Accounts.TryGetValue(konto, out var found) ? found : (0, new int[0]);
+            => account = database.Accounts.TryGetValue((((FirmaInfo)database.FirmaInfo).Rok, konto), out var found) ? found : (0, new int[0]);
 
         public int IdPK() => account.IdPK;
 
