@@ -33,9 +33,9 @@ namespace Sage.PL.App.Interfaces
     /// <summary>Keeps the modules that registered themselves.</summary>
     public class ModulesContainer : IModulesContainer
     {
-        public List<object> Modules { get; } = new List<object>();
+        readonly List<object> modules = new List<object>();
 
-        public void Register(object module) => Modules.Add(module);
+        public void Register(object module) => modules.Add(module);
     }
 
     public class OpenViewParams

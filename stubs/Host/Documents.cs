@@ -18,16 +18,12 @@ namespace Sage.PL.Documents
     {
         public Attachment(AttachmentType type, string name, string filePath, Stream content, string description)
         {
-            Type = type;
             Name = name;
-            FilePath = filePath;
             Content = content;
             Description = description;
         }
 
-        public AttachmentType Type { get; }
         public string Name { get; }
-        public string FilePath { get; }
         public Stream Content { get; }
         public string Description { get; }
     }
@@ -40,8 +36,6 @@ namespace Sage.PL.Documents
     public class Document : IDocument, IIdentifiable
     {
         public IIdentifier Id { get; set; }
-        public Guid NodeId { get; set; }
-        public string Number { get; set; }
         public List<Attachment> Attachments { get; } = new List<Attachment>();
         public int SavedAttachments { get; set; }
 
@@ -128,7 +122,7 @@ namespace Sage.PL.CommonDocuments.Client
         /// <summary>Files a new document under the given node of the repository.</summary>
         public static CResult InsertDocument(Guid nodeId, Guid documentId, Guid parentId, string number, string description)
         {
-            FDocuments.Documents.Add(new Document { Id = new CIdentifier(documentId.ToString()), NodeId = nodeId, Number = number });
+            FDocuments.Documents.Add(new Document { Id = new CIdentifier(documentId.ToString()) });
             return CResult.Ok();
         }
     }

@@ -26,7 +26,7 @@ namespace Symfonia.Common.Defs
             GuidId = Guid.Parse(guid);
         }
 
-        public int IntId { get; set; }
+        public int IntId { get; }
         public Guid GuidId { get; set; }
     }
 
@@ -45,9 +45,9 @@ namespace Symfonia.Common.Defs
         public bool Success { get; set; }
         public string Message { get; set; }
 
-        public static CResult Ok() => new CResult { Success = true };
-        public static CResult Fail(string message) => new CResult { Success = false, Message = message };
-        public static CResult Of(bool success, string failure) => success ? Ok() : Fail(failure);
+        internal static CResult Ok() => new CResult { Success = true };
+        internal static CResult Fail(string message) => new CResult { Success = false, Message = message };
+        internal static CResult Of(bool success, string failure) => success ? Ok() : Fail(failure);
 
         public override string ToString() => Message ?? "";
     }
@@ -72,7 +72,6 @@ namespace Symfonia.Common.StructTree.Struct
 
     public interface IElementKind
     {
-        string Shortcut { get; }
     }
 
     public class ElementKind : IElementKind, IIdentifiable
@@ -133,34 +132,33 @@ namespace Symfonia.Common.StructTree.Struct
         string Name { get; }
     }
 
-    public class CDimension : IDimension, IIdentifiable
-    {
-        public IIdentifier Id { get; set; }
-        public string Name { get; set; }
-        public string Description { get; set; }
-        public Type ValueType { get; set; }
-    }
-
+    /// <summary>The dimensions added so far, each under its id and name.</summary>
     public static class FDimensions
     {
-        public static List<CDimension> Dimensions { get; } = new List<CDimension>();
+        class Dimension : IDimension
+        {
+            public IIdentifier Id { get; set; }
+            public string Name { get; set; }
+        }
+
+        static readonly List<Dimension> dimensions = new List<Dimension>();
 
         public static CResult GetAllDimensions(out List<IDimension> dimensions)
         {
-            dimensions = Dimensions.Cast<IDimension>().ToList();
+            dimensions = FDimensions.dimensions.Cast<IDimension>().ToList();
             return CResult.Ok();
         }
 
         public static CResult AddDimension(string name, string description, Type valueType, out IIdentifier id)
         {
-            id = new CIdentifier(Dimensions.Count + 1);
-            Dimensions.Add(new CDimension { Id = id, Name = name, Description = description, ValueType = valueType });
+            id = new CIdentifier(dimensions.Count + 1);
+            dimensions.Add(new Dimension { Id = id, Name = name });
             return CResult.Ok();
         }
 
         public static CResult GetDimension(IIdentifier id, out IDimension dimension)
         {
-            dimension = Dimensions.FirstOrDefault(x => x.Id.IntId == id.IntId);
+            dimension = dimensions.FirstOrDefault(x => x.Id.IntId == id.IntId);
             return CResult.Of(dimension != null, "Nie znaleziono wymiaru");
         }
     }
@@ -183,30 +181,22 @@ namespace Symfonia.Common.StructTree.Struct
         List<CClasificationDimension> ClasificationDimensions { get; }
     }
 
-    public class CClasificationDef : IClasificationDef
-    {
-        public string Name { get; set; }
-        public string Application { get; set; }
-        public List<CClasificationDimension> ClasificationDimensions { get; } = new List<CClasificationDimension>();
-        public bool Saved { get; set; }
-    }
-
+    /// <summary>The classification definitions saved so far.</summary>
     public static class FClasifications
     {
-        public static List<CClasificationDef> Defs { get; } = new List<CClasificationDef>();
+        static readonly List<IClasificationDef> defs = new List<IClasificationDef>();
 
         public static CResult GetAllClasificationDefs(out List<IClasificationDef> defs)
         {
-            defs = Defs.Cast<IClasificationDef>().ToList();
+            defs = FClasifications.defs.ToList();
             return CResult.Ok();
         }
 
+        /// <summary>Stores a new definition, or keeps one read before with its changes.</summary>
         public static CResult SaveClasificationDef(IClasificationDef def)
         {
-            var stored = def as CClasificationDef;
-            if (stored == null || !Defs.Contains(stored))
-                return CResult.Fail("Nie znaleziono definicji klasyfikacji " + def.Name);
-            stored.Saved = true;
+            if (!defs.Contains(def))
+                defs.Add(def);
             return CResult.Ok();
         }
     }
@@ -216,7 +206,6 @@ namespace Symfonia.Common.StructTree.Struct
         public IIdentifier Id { get; set; }
         public Guid KindId { get; set; }
         public string Account { get; set; }
-        public bool Archived { get; set; }
     }
 
     public static class FDicts
@@ -240,10 +229,10 @@ namespace Symfonia.Common.StructTree.Struct
     {
         public static List<CElement> Elements { get; } = new List<CElement>();
 
-        /// <summary>Finds the element of a dictionary by its account position; archived ones only when asked.</summary>
+        /// <summary>Finds the element of a dictionary by its account position.</summary>
         public static CResult GetElementByKindAndAccount(Guid kindId, string account, bool withArchived, out CElement element)
         {
-            element = Elements.FirstOrDefault(x => x.KindId == kindId && x.Account == account && (withArchived || !x.Archived));
+            element = Elements.FirstOrDefault(x => x.KindId == kindId && x.Account == account);
             return CResult.Of(element != null, "Nie znaleziono elementu " + account);
         }
     }

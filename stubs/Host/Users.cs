@@ -52,23 +52,17 @@ namespace Sage.PL.Users.Interfaces.Services
         event EventHandler UserLoggedOff;
     }
 
-    /// <summary>Raises its events when a user logs on or off through it.</summary>
+    /// <summary>Raises UserLoggedOn when a user logs on through it; no one logs off through it.</summary>
     public class LoginService : ILoginService
     {
         public UserDTO CurrentUser { get; private set; }
         public event EventHandler UserLoggedOn;
-        public event EventHandler UserLoggedOff;
+        public event EventHandler UserLoggedOff { add { } remove { } }
 
         public void LogOn(UserDTO user)
         {
             CurrentUser = user;
             UserLoggedOn?.Invoke(this, EventArgs.Empty);
-        }
-
-        public void LogOff()
-        {
-            CurrentUser = null;
-            UserLoggedOff?.Invoke(this, EventArgs.Empty);
         }
     }
 }

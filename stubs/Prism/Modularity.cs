@@ -38,9 +38,6 @@ namespace Prism.Modularity
     {
         public ModuleDependencyAttribute(string moduleName)
         {
-            ModuleName = moduleName;
         }
-
-        public string ModuleName { get; }
     }
 }

@@ -8,12 +8,9 @@ using System.Windows.Input;
 
 namespace Sage.PL.App.Interfaces.Commands
 {
-    /// <summary>A toolbar entry: a command with its caption, tip and icon name.</summary>
+    /// <summary>A toolbar entry: a command that the toolbar shows.</summary>
     public interface ICommandPlugin<T> : ICommand
     {
-        string HeaderInfo { get; }
-        string ToolbarTipContent { get; }
-        string ImageSourceName { get; }
     }
 }
 
@@ -21,7 +18,10 @@ namespace Sage.PL.Common.Controls.Commands
 {
     using Sage.PL.App.Interfaces.Commands;
 
-    /// <summary>Wraps a command; it can run while the wrapped command and canExecute allow it.</summary>
+    /// <summary>
+    /// Wraps a command with its caption, tip and icon name; it can run while the wrapped command
+    /// and canExecute allow it.
+    /// </summary>
     public class GesturedCommandWrapperPlugin<T> : ICommandPlugin<T>
     {
         readonly ICommand command;
@@ -31,13 +31,11 @@ namespace Sage.PL.Common.Controls.Commands
         {
             this.command = command;
             this.canExecute = canExecute;
-            IsVisible = isVisible;
         }
 
         public string HeaderInfo { get; set; }
         public string ToolbarTipContent { get; set; }
         public string ImageSourceName { get; set; }
-        public Func<bool> IsVisible { get; }
 
         public event EventHandler CanExecuteChanged
         {
