@@ -142,6 +142,18 @@ namespace PaymentNotificationSender.Tests
         }
 
         [Fact]
+        public void Cancelling_a_new_profile_when_none_is_loaded_leaves_nothing_edited()
+        {
+            var vm = new ProfileConfigurationVM(null, new ShellNavigator(), messages, service);
+            vm.NewProfile();
+
+            vm.CancelCommand.Execute(null);
+
+            Assert.False(vm.EditMode);
+            Assert.Null(vm.EditedProfile);
+        }
+
+        [Fact]
         public async Task Delete_is_refused_for_a_profile_that_another_follows()
         {
             var vm = await ProfilesTab();

@@ -35,8 +35,8 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Model
 
         public override string ToString()
         {
-            // Zero positions are dropped, e.g. 201-5-0-0-0-0 gives "201-5".
-            return $"{Synt}-{Pos1}-{Pos2}-{Pos3}-{Pos4}-{Pos5}".Replace("-0", "");
+            // Trailing zero positions are dropped, e.g. 201-5-0-0-0-0 gives "201-5".
+            return System.Text.RegularExpressions.Regex.Replace($"{Synt}-{Pos1}-{Pos2}-{Pos3}-{Pos4}-{Pos5}", "(-0)+$", "");
         }
     }
 }

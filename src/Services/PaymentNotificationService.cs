@@ -1150,10 +1150,10 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services
 				return false;
 			}
 
-			var internetEmail = CommonDataService.GetMailSettingsSmtpMailMessage(configEntryScope);
+			using var internetEmail = CommonDataService.GetMailSettingsSmtpMailMessage(configEntryScope);
 
 			string errorReason;
-			var smtpClient = CommonDataService.GetMailSettingsSmtpClient(configEntryScope, out errorReason);
+			using var smtpClient = CommonDataService.GetMailSettingsSmtpClient(configEntryScope, out errorReason);
 
 			string defaultSender = notification.Email; //email z dokumentu 
 			// MailAddressCollection.Add throws on an empty or malformed address, so a document

@@ -128,7 +128,7 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.View
             var layoutExpression = layoutSetting?.Value ?? "";
             if (!string.IsNullOrEmpty(layoutExpression))
             {
-                using (var stream = new MemoryStream(Encoding.ASCII.GetBytes(layoutExpression)))
+                using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(layoutExpression)))
                 {
                     MainGrid.RestoreLayoutFromStream(stream);
                 }

@@ -136,7 +136,6 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.ViewModel
 
         public async Task LoadHistoryRecordsAsync()
         {
-            Notifications.Clear();
             List<Notification> data = new List<Notification>();
             ShowLoadingPanel = true;
             try
@@ -161,6 +160,8 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.ViewModel
                 showMessageService.ShowError("Błąd przy pobieraniu danych:\n" + errorMessage);
             }
 
+            // Cleared only after the await, so a load that overlaps another shows one result.
+            Notifications.Clear();
             foreach (var item in data)
             {
                 Notifications.Add(item);

@@ -154,10 +154,17 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.ViewModel
         {
             ShowLoadingPanel = true;
             Profiles.Clear();
-            var profiles = await Task.Run(() => paymentNotificationService.GetProfiles());
-            foreach (var p in profiles)
+            try
             {
-                Profiles.Add(p);
+                var profiles = await Task.Run(() => paymentNotificationService.GetProfiles());
+                foreach (var p in profiles)
+                {
+                    Profiles.Add(p);
+                }
+            }
+            catch (Exception ex)
+            {
+                showMessage.ShowError($"Błąd przy pobieraniu profili powiadomień.\n\n{ex}");
             }
             ResetProfilesAsDependant();
             if (Profiles.Count > 0)
@@ -241,6 +248,12 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.ViewModel
         private void ResetEditedProfile()
         {
             ResetProfilesAsDependant();
+            // With no profile selected, nothing is left to edit.
+            if (CurrentProfile == null)
+            {
+                EditedProfile = null;
+                return;
+            }
             // The selected profile is removed from the list so a profile cannot follow itself.
             ProfilesAsDependant.Remove(ProfilesAsDependant.First(x => x == CurrentProfile.Name));
             EditedProfile = (NotificationProfile)CurrentProfile.Clone();

@@ -245,7 +245,7 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Resources.Db {
         /// FROM [FK].[NotificationHistory] nh WITH ( NOLOCK )
         ///WHERE nh.nh_MsgGeneratedAt is not null and
         ///nh.nh_MsgReceivedC IS NOT NULL
-        ///AND nh.nh.nh_MsgSentC IS NOT NULL
+        ///AND nh.nh_MsgSentC IS NOT NULL
         ///) wynik;
         ///Return CASE WHEN LEN(@Result)&gt
         /// [rest of string was truncated]&quot;;.
