@@ -65,7 +65,7 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services
 				var key = ConfigurationManager.AppSettings["ExecuteCommandTimeout"];
 				// The value is in seconds for SqlCommand.CommandTimeout. A non-numeric setting
 				// makes int.Parse throw here, in the constructor.
-				this._executeCommandTimeout = int.Parse(key.ToString());
+				this._executeCommandTimeout = int.Parse(key);
 			}
 			else
 			{
@@ -100,8 +100,8 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services
 				// returned.
 				cmd.Parameters.AddWithValue("@Id", 1);
 
-				var table = new SqlDataAdapter(cmd);
-				table.Fill(data);
+				var adapter = new SqlDataAdapter(cmd);
+				adapter.Fill(data);
 				conn.Close();
 			}
 
@@ -123,8 +123,8 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services
 				{
 					CommandTimeout = _executeCommandTimeout
 				};
-				var table = new SqlDataAdapter(cmd);
-				table.Fill(data);
+				var adapter = new SqlDataAdapter(cmd);
+				adapter.Fill(data);
 				conn.Close();
 			}
 
@@ -223,19 +223,19 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services
 				List<IClasificationDef> listDefs;
 				if (FClasifications.GetAllClasificationDefs(out listDefs).Success)
 				{
-					var defy1 = listDefs.FirstOrDefault((IClasificationDef x) => x.Name == "Definicja klasyfikacji kontrahentów - HMF" && x.Application == "HMF");
-					if (defy1 == null)
+					var contractorClassificationDef = listDefs.FirstOrDefault(x => x.Name == "Definicja klasyfikacji kontrahentów - HMF" && x.Application == "HMF");
+					if (contractorClassificationDef == null)
 						return result;
 
 					// The dimension is appended to the contractor classification only if it is not
 					// there already, placed last via DimOrder = current count. A missing
 					// definition leaves the result false.
-					if (!defy1.ClasificationDimensions.Any(x => ((IDimension)x).Name == dim.Name))
+					if (!contractorClassificationDef.ClasificationDimensions.Any(x => ((IDimension)x).Name == dim.Name))
 					{
-						CClasificationDimension classDim1 = new CClasificationDimension(dim);
-						classDim1.DimOrder = defy1.ClasificationDimensions.Count;
-						defy1.ClasificationDimensions.Add(classDim1);
-						if (!FClasifications.SaveClasificationDef(defy1).Success)
+						CClasificationDimension classificationDimension = new CClasificationDimension(dim);
+						classificationDimension.DimOrder = contractorClassificationDef.ClasificationDimensions.Count;
+						contractorClassificationDef.ClasificationDimensions.Add(classificationDimension);
+						if (!FClasifications.SaveClasificationDef(contractorClassificationDef).Success)
 							return result;
 					}
 					result = true;
@@ -251,33 +251,33 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services
 			#region Powiadomienie
 			var notificationName = "Powiadomienie";
 
-			var p1 = new NotificationProfile()
+			var profile = new NotificationProfile()
 			{
 				Name = notificationName,
 				IsActive = true,
 				DueDays = -1,
 				TemplateHtml = Templates.Powiadomienie // resources/Templates folder
 			};
-			res &= UpdateProfile(p1);
+			res &= UpdateProfile(profile);
 			#endregion
 
 			#region Pierwsze wezwanie
 			var reminder1Name = "Pierwsze wezwanie";
 
-			p1 = new NotificationProfile()
+			profile = new NotificationProfile()
 			{
 				Name = reminder1Name,
 				IsActive = true,
 				DueDays = 5,
 				TemplateHtml = Templates.Pierwsze_wezwanie // resources/Templates folder
 			};
-			res &= UpdateProfile(p1);
+			res &= UpdateProfile(profile);
 			#endregion
 
 			#region Ostateczne wezwanie
 			var reminder2Name = "Ostateczne wezwanie";
 
-			p1 = new NotificationProfile()
+			profile = new NotificationProfile()
 			{
 				Name = reminder2Name,
 				IsActive = true,
@@ -285,7 +285,7 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services
 				TemplateHtml = Templates.Ostateczne_wezwanie, // resources/Templates folder
 				Dependant = reminder1Name
 			};
-			res &= UpdateProfile(p1);
+			res &= UpdateProfile(profile);
 			#endregion
 
 			return res;
@@ -301,14 +301,14 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services
 				DocumentTypesFilter = ""
 			};
 
-			var p1 = new NotificationProfile()
+			var profile = new NotificationProfile()
 			{
 				Name = "",
 				IsActive = false,
 				DueDays = 0,
 				TemplateHtml = JsonConvert.SerializeObject(globals)
 			};
-			res &= UpdateProfile(p1);
+			res &= UpdateProfile(profile);
 
 			return res;
 		}
@@ -332,7 +332,7 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services
 
 			// The script's OUTPUT yields 1 only when it created the table, and this flag alone
 			// decides whether defaults are seeded.
-			tableCreated = cmdResult == 1 ? true : false;
+			tableCreated = cmdResult == 1;
 
 			return true;
 		}
@@ -501,17 +501,17 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services
 					CommandTimeout = _executeCommandTimeout
 				};
 
-				var table = new SqlDataAdapter(cmd);
-				table.Fill(data);
+				var adapter = new SqlDataAdapter(cmd);
+				adapter.Fill(data);
 				conn.Close();
 			}
 
-			var profilesNames = new List<NotificationProfile>();
+			var profiles = new List<NotificationProfile>();
 			if (data.Rows.Count > 0)
 			{
 				foreach (DataRow row in data.Rows)
 				{
-					profilesNames.Add(new NotificationProfile()
+					profiles.Add(new NotificationProfile()
 					{
 						Id = Convert.ToInt32(row["Id"]),
 						Name = row["Name"].ToString(),
@@ -525,7 +525,7 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services
 					});
 				}
 			}
-			return profilesNames;
+			return profiles;
 		}
 
 		public bool DeleteProfile(NotificationProfile profile)
@@ -578,8 +578,8 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services
 				{
 					CommandTimeout = _executeCommandTimeout
 				};
-				SqlDataAdapter table = new SqlDataAdapter(cmd);
-				table.Fill(data);
+				SqlDataAdapter adapter = new SqlDataAdapter(cmd);
+				adapter.Fill(data);
 				conn.Close();
 			}
 
@@ -647,7 +647,7 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services
 				return notifications;
 			}
 
-			var list = GetOperationsForDocuments();
+			var operations = GetOperationsForDocuments();
 
 			var userHasDocAccess = new Dictionary<string, bool>();
 
@@ -659,7 +659,7 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services
 					// The access check is cached per document shortcut, but only for shortcuts
 					// that have a matching operation. Rows whose type has no operation are
 					// skipped, and their lookup is repeated for every such row.
-					var operation = list.FirstOrDefault(x => x.Name == docShortcut);
+					var operation = operations.FirstOrDefault(x => x.Name == docShortcut);
 					if (operation != null)
 					{
 						userHasDocAccess.Add(docShortcut, permissionsManager.SafeVerifyAccess(new OperationId(((_CDataTargetFasade)operation).Id.IntId)));
@@ -823,8 +823,8 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services
 					var param = cmd.Parameters.AddWithValue("@ids", idsTable);
 					param.SqlDbType = SqlDbType.Structured;
 					param.TypeName = "FK.tUniqueDokumentSet";
-					var table = new SqlDataAdapter(cmd);
-					table.Fill(data);
+					var adapter = new SqlDataAdapter(cmd);
+					adapter.Fill(data);
 
 					foreach (DataRow row in data.Rows)
 					{
@@ -867,8 +867,8 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services
 				// is the midnight after it.
 				cmd.Parameters.AddWithValue("@endDate", end.Date.AddDays(1));
 
-				var table = new SqlDataAdapter(cmd);
-				table.Fill(result);
+				var adapter = new SqlDataAdapter(cmd);
+				adapter.Fill(result);
 				conn.Close();
 			}
 
@@ -915,25 +915,25 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services
 
 		private string parseTemplate(string template, Notification notification, ICompany companyInfo)
 		{
-			StringBuilder cb = new StringBuilder();
-			cb.Append(notification.ContractorName + "<br>");
+			StringBuilder contractorInfo = new StringBuilder();
+			contractorInfo.Append(notification.ContractorName + "<br>");
 
 			// An empty apartment number leaves out the slash, so "Lipowa 3" is printed instead of
 			// "Lipowa 3/".
 			string apartmentNo = notification.ContractorAppNo != string.Empty ? "/" + notification.ContractorAppNo : "";
-			cb.Append(notification.ContractorAddress + " " + notification.ContractorHouseNo + apartmentNo + "<br>");
+			contractorInfo.Append(notification.ContractorAddress + " " + notification.ContractorHouseNo + apartmentNo + "<br>");
 
-			cb.Append(notification.ContractorPostCode + " " + notification.ContractorCity + "<br>");
+			contractorInfo.Append(notification.ContractorPostCode + " " + notification.ContractorCity + "<br>");
 
 			if (notification.ContractorNIP != string.Empty)
 			{
-				cb.Append("NIP: " + notification.ContractorNIP + "<br>");
+				contractorInfo.Append("NIP: " + notification.ContractorNIP + "<br>");
 			}
 
 			//info iformacji o kontrahencie
 			var result = template
 				.Replace("@data_wystawienia@", DateTime.Today.ToString("yyyy-MM-dd"))
-				.Replace("@kontrahent@", cb.ToString());
+				.Replace("@kontrahent@", contractorInfo.ToString());
 
 			result = result
 				.Replace("@dokument_numer@", notification.DocumentOwnNumber)
@@ -947,10 +947,10 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services
 			
 			// The trailing slash is trimmed away when the apartment number is empty. For example,
 			// "Polna 5/" becomes "Polna 5".
-			var account = (companyInfo.Contact.MainPostOfficeAddress.Street + " " + companyInfo.Contact.MainPostOfficeAddress.HouseNo + "/" + companyInfo.Contact.MainPostOfficeAddress.ApartmentNo).Trim().TrimEnd('/');
+			var companyAddress = (companyInfo.Contact.MainPostOfficeAddress.Street + " " + companyInfo.Contact.MainPostOfficeAddress.HouseNo + "/" + companyInfo.Contact.MainPostOfficeAddress.ApartmentNo).Trim().TrimEnd('/');
 			result = result
 				.Replace("@firma_nazwa@", companyInfo.Name)
-				.Replace("@firma_adres@", account)
+				.Replace("@firma_adres@", companyAddress)
 				.Replace("@firma_kod_pocztowy@", companyInfo.Contact.MainPostOfficeAddress.PostCode)
 				.Replace("@firma_miejscowosc@", companyInfo.Contact.MainPostOfficeAddress.Place);
 
@@ -1024,18 +1024,18 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services
 				//add default document and set repository statues to "downloaded"
 				if (Sage.PL.CommonDocuments.Client.ClientFacade.InsertDocument(nodeId, docIdentifier.GuidId, Guid.Empty, notification.DocumentOwnNumber, null).Success)
 				{
-					using (var task1 = new SqlConnection(ConnectionStringSupplier.SAConnectionString))
+					using (var conn = new SqlConnection(ConnectionStringSupplier.SAConnectionString))
 					{
-						task1.Open();
-						SqlCommand q1 = new SqlCommand("UPDATE fk.dokumenty SET eStatus=3 WHERE id=@id AND rokId=@rokId AND uid=@uid", task1)
+						conn.Open();
+						SqlCommand cmd = new SqlCommand("UPDATE fk.dokumenty SET eStatus=3 WHERE id=@id AND rokId=@rokId AND uid=@uid", conn)
 						{
 							CommandTimeout = _executeCommandTimeout
 						};
-						q1.Parameters.AddWithValue("@id", notification.DocumentId);
-						q1.Parameters.AddWithValue("@rokId", notification.YearId);
-						q1.Parameters.AddWithValue("@uid", notification.DocumentGuid);
-						q1.ExecuteNonQuery();
-					};
+						cmd.Parameters.AddWithValue("@id", notification.DocumentId);
+						cmd.Parameters.AddWithValue("@rokId", notification.YearId);
+						cmd.Parameters.AddWithValue("@uid", notification.DocumentGuid);
+						cmd.ExecuteNonQuery();
+					}
 				}
 			}
 
@@ -1114,8 +1114,8 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services
 					CommandTimeout = _executeCommandTimeout
 				};
 				cmd.Parameters.AddWithValue("@docGuid", docGuid);
-				var table = new SqlDataAdapter(cmd);
-				table.Fill(data);
+				var adapter = new SqlDataAdapter(cmd);
+				adapter.Fill(data);
 				conn.Close();
 			}
 			return data;
@@ -1155,10 +1155,10 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services
 			string errorReason;
 			using var smtpClient = CommonDataService.GetMailSettingsSmtpClient(configEntryScope, out errorReason);
 
-			string defaultSender = notification.Email; //email z dokumentu 
+			string recipient = notification.Email; //email z dokumentu 
 			// MailAddressCollection.Add throws on an empty or malformed address, so a document
 			// without a valid contractor e-mail fails here.
-			internetEmail.To.Add(defaultSender);
+			internetEmail.To.Add(recipient);
 
 			//from ccEmails/bccEmails configuracji
 			if (!string.IsNullOrEmpty(notification.Definition.EmailCC))
@@ -1189,8 +1189,8 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services
 			{
 				var bytes = Convert.FromBase64String(notification.InvoiceEnc);
 				MemoryStream ms = new MemoryStream(bytes);
-				var attachent = new System.Net.Mail.Attachment(ms, notification.InvoiceName);
-				internetEmail.Attachments.Add(attachent);
+				var attachment = new System.Net.Mail.Attachment(ms, notification.InvoiceName);
+				internetEmail.Attachments.Add(attachment);
 			}
 			
 			// SMTP errors propagate to the caller, and true is returned only after Send completes.
