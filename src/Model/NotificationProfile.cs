@@ -85,15 +85,15 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Model
             }
         }
 
-       string dependency;
+       string dependant;
         public string Dependant
         {
-            get => dependency;
+            get => dependant;
             set
             {
-                if (value != dependency)
+                if (value != dependant)
                 {
-                    dependency = value;
+                    dependant = value;
                     OnPropertyChanged(nameof(Dependant));
                 }
             }
@@ -283,8 +283,7 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Model
         /// </summary>
         public object Clone()
         {
-            var newProfile = (NotificationProfile)MemberwiseClone();
-            return newProfile;
+            return MemberwiseClone();
         }
 
       

@@ -206,9 +206,9 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.ViewModel
                 foreach (var profile in SelectedProfiles.ToList())
                 {
 
-                    if (!CanRemoveProfile(profile, out string m))
+                    if (!CanRemoveProfile(profile, out string message))
                     {
-                        showMessage.ShowWarning($"Profil {profile.Name} nie może być usunięty.\n\n{m}");
+                        showMessage.ShowWarning($"Profil {profile.Name} nie może być usunięty.\n\n{message}");
                         continue;
                     }
 
@@ -235,8 +235,7 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.ViewModel
         {
             List<string> messages = new List<string>();
             // Predecessors are stored by name, so the check compares names rather than Ids.
-            var c = Profiles.Any(x => (x.Id != profile.Id) && x.Dependant == profile.Name);
-            if (c)
+            if (Profiles.Any(x => (x.Id != profile.Id) && x.Dependant == profile.Name))
             {
                 messages.Add("Profil występuje w polu Następuje po w innych profilach");
             }
@@ -343,7 +342,7 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.ViewModel
                 messages.Add("Nazwa musi byc unikalna. Istnieje już profil o nazwie " + p.Name + ".");
                 if (string.IsNullOrEmpty(errorMessage))
                 {
-                    errorMessage = "Dane profilu są nieprawidłowe.";
+                    errorMessage = NotificationProfile.ERROR_TEXT;
                 }
             }
 
@@ -356,7 +355,7 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.ViewModel
                 messages.Add("Nie istnieje zdefiniowany profil o nazwie " + p.Dependant + ".");
                 if (string.IsNullOrEmpty(errorMessage))
                 {
-                    errorMessage = "Dane profilu są nieprawidłowe.";
+                    errorMessage = NotificationProfile.ERROR_TEXT;
                 }
             }
 
