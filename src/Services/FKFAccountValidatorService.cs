@@ -51,7 +51,7 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services
             // checked. For "201-2-15", entry 0 checks "2" and entry 1 checks "15". Entries of 0 or
             // less are skipped.
             var slowniki = ik.Slownik().ToList();
-            for (int i = 0; i < slowniki.Count(); i++)
+            for (int i = 0; i < slowniki.Count; i++)
             {
                 if (slowniki[i] > 0)
                 {

@@ -38,11 +38,11 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services.Sage50c
 
             var ikonto = new MXDokSage50.InfoKonta();            
             ((MXDokSage50.IFirmaInfo)((MXDokSage50.IBtDatabase)itg.ITG).FirmaInfo).SetRok(dateProvider.GetCurrentYearId());
-            ((MXDokSage50.IInfoKonta)ikonto).Open(itg.ITG);
-            ((MXDokSage50.IInfoKonta)ikonto).Info(account);
+            ikonto.Open(itg.ITG);
+            ikonto.Info(account);
 
             // A zero id is treated as a missing account.
-            if (((MXDokSage50.IInfoKonta)ikonto).IdPK() == 0)
+            if (ikonto.IdPK() == 0)
             {
                 
                 return false;
@@ -52,7 +52,7 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.Services.Sage50c
             // example, in "201-15" slot 0 checks "15". The account needs a segment for every slot
             // with a positive id, or the index throws.
             var accountPositions = account.Split('-');
-            var slowniki = ((MXDokSage50.IInfoKonta)ikonto).Slownik();
+            var slowniki = ikonto.Slownik();
             for (int i = 0; i < slowniki.Length; i++)
             {
                 // Slots with id 0 or below have no dictionary, and their segments are not checked.
