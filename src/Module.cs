@@ -24,7 +24,7 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender
     /// Loads at startup, after NavigationModule, because InitializeNavigation registers menu items
     /// through the navigation services.
     /// </summary>
-    [Module(ModuleName = "PaymentNotificationsModule", OnDemand = false)]
+    [Module(ModuleName = MODULE_NAME, OnDemand = false)]
     [ModuleDependency("NavigationModule")]
     public class Module : IModule
     {

@@ -114,7 +114,7 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.View
             {
                 e.IsValid = false;
                 e.ErrorType = DevExpress.XtraEditors.DXErrorProvider.ErrorType.Critical;
-                e.ErrorContent = $"Konto nie występuje w planie kont";
+                e.ErrorContent = "Konto nie występuje w planie kont";
                 if (valueRow != null)
                     valueRow.IsError = true;
             }            

@@ -223,7 +223,7 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.ViewModel
             };
             // The stored globals change only on success; after a failure the view stays in edit
             // mode and the edits are kept.
-            if (paymentNotificationService.UpdateGlobals(toSave) == true)
+            if (paymentNotificationService.UpdateGlobals(toSave))
             {
                 globals.AccountsFilter = toSave.AccountsFilter;
                 globals.DocumentTypesFilter = toSave.DocumentTypesFilter;

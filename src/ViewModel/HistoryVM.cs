@@ -189,7 +189,7 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.ViewModel
             // throws here.
             if (string.IsNullOrEmpty(SelectedNotification.Content))
             {
-                SelectedNotification.Content = ASCIIEncoding.UTF8.GetString(Convert.FromBase64String(SelectedNotification.ContentEnc));
+                SelectedNotification.Content = Encoding.UTF8.GetString(Convert.FromBase64String(SelectedNotification.ContentEnc));
             }
             msgControl.VM.Notification = SelectedNotification;
 

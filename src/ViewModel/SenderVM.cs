@@ -217,7 +217,7 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.ViewModel
             }
 
             // Saved so the loading text can be restored once sending ends.
-            var wit = WaitIndicatorText;
+            var previousWaitIndicatorText = WaitIndicatorText;
             WaitIndicatorText = "Wysyłanie powiadomień";
             ShowLoadingPanel = true;
             SendMode = true;
@@ -268,7 +268,7 @@ namespace Sage.PL.FK.Api.PaymentNotificationSender.ViewModel
 
             ShowLoadingPanel = false;
             SendMode = false;
-            WaitIndicatorText = wit;
+            WaitIndicatorText = previousWaitIndicatorText;
 
             // Reloads only when no row has an error, so error messages from this run stay visible.
             if (Notifications.FirstOrDefault(x=>x.IsError)==null)
