@@ -48,14 +48,6 @@ namespace MXDokSage50
         object FirmaInfo { get; }
     }
 
-    public interface IInfoKonta
-    {
-        void Open(object database);
-        void Info(string konto);
-        int IdPK();
-        int[] Slownik();
-    }
-
     public class FirmaInfo : IFirmaInfo
     {
         public int Rok { get; private set; }
@@ -69,7 +61,7 @@ namespace MXDokSage50
         public Dictionary<(int Rok, string Konto), (int IdPK, int[] Slowniki)> Accounts { get; } = new Dictionary<(int, string), (int, int[])>();
     }
 
-    public class InfoKonta : IInfoKonta
+    public class InfoKonta
     {
         BtDatabase database;
         (int IdPK, int[] Slowniki) account;
